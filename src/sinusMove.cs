@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public class sinusMove : MonoBehaviour
+{
+    Vector3 startpos;
+
+    public float freaquancy;
+    public float magnitude;
+    public float offset;
+    public bool  randomizer;
+    public bool  sinuser;
+
+    void Start()
+    {
+        startpos = transform.localPosition;
+
+        if (randomizer)
+        {
+            Vector3 nev = transform.eulerAngles;
+
+            nev.y = Random.Range(0, 360);
+            nev.x = Random.Range(-10, 10);
+            nev.z = Random.Range(-10, 10);
+
+            transform.eulerAngles = nev;
+        }
+    }
+
+    void Update()
+    {
+        if (sinuser)transform.localPosition = startpos + transform.forward * Mathf.Sin(Time.time * freaquancy + offset) * magnitude;
+    }
+}
