@@ -102,7 +102,7 @@ public class GameManager : MonoBehaviour
     private void SpawnEnemies()
     {
         _enemySpawnTimer += Time.deltaTime;
-        if (_currentEnemyCount <= _enemyMaxSpawnCount && _enemySpawnTimer > _enemySpawnCooldown)
+        if (_currentEnemyCount < _enemyMaxSpawnCount && _enemySpawnTimer > _enemySpawnCooldown)
         {
             _enemySpawnTimer = 0f;
             var range = Random.Range(_enemySpawnMinRange, _enemySpawnMaxRange);
