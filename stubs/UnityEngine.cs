@@ -435,11 +435,12 @@ namespace UnityEngine
                 body.position += body.velocity * dt;
             }
             var colliders = All<Collider>();
+            var bodies = colliders.Select(c => c.Body).ToArray();
             for (int i = 0; i < colliders.Length; i++)
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (a.Body == b.Body) continue;
+                    if (bodies[i] == bodies[j]) continue;
                     if (Vector3.Distance(a.transform.position, b.transform.position) >= a.radius + b.radius)
                         touching.Remove((a, b));
                     else if (a.isTrigger || b.isTrigger)
