@@ -38,7 +38,7 @@ public class EnemyBehaviour : MonoBehaviour
     {
     }
 
-    private void Update()
+    private void FixedUpdate()
     {
         if (!GameManager.Instance.PlayerController.IsDead)
         {

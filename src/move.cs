@@ -58,7 +58,7 @@ public class move : MonoBehaviour {
         move_direction.y = 0;
         if (move_direction.magnitude > 0 && dashing == false)
         {
-            this.transform.position = this.transform.position + move_direction.normalized * speed * Time.fixedDeltaTime;
+            this.transform.position = this.transform.position + move_direction.normalized * speed * Time.deltaTime;
             rotator.transform.forward = move_direction;
         }
         this.transform.rotation = Quaternion.Lerp(this.transform.rotation, rotator.transform.rotation, rotationSpeed);
@@ -84,7 +84,7 @@ public class move : MonoBehaviour {
 
         if (dashing == false && currentDash > 0)
         {
-            dashWait += Time.fixedDeltaTime;
+            dashWait += Time.deltaTime;
             
             if (dashWait >= dashWaitTime)
             {
@@ -107,7 +107,7 @@ public class move : MonoBehaviour {
         while (timer < duration)
         {
             
-            timer += Time.fixedDeltaTime;
+            timer += Time.deltaTime;
             transform.position = Vector3.Lerp(StartLoc, targetLoc, timer/duration);
             yield return null;
         }

@@ -70,15 +70,18 @@ public class JobTests
         var character = At("character");
         var offset = At("camera").position - character.position;
         Run("30 W D");
-        Assert.True(character.position.x > 2f && character.position.z > 2f);
+        Assert.Equal(2.5f / MathF.Sqrt(2f), character.position.x, 2);
+        Assert.Equal(2.5f / MathF.Sqrt(2f), character.position.z, 2);
         Assert.Equal(45f, At("rotator").eulerAngles.y, 1);
         Assert.True(Flag("run"));
         Run("60 Mouse0");
         Assert.True(Flag("attack") && !Flag("run"));
         Assert.True((At("camera").position - character.position - offset).magnitude < .1f);
         float x = character.position.x;
-        Run("15 D Space");
-        Assert.True(character.position.x - x > 2.5f);
+        Run("1 D Space", "5");
+        Assert.Equal(x + 5f / 60f + 1.5f, character.position.x, 2);
+        Run("9");
+        Assert.Equal(x + 5f / 60f + 3f, character.position.x, 2);
         Assert.True(character.forward.x > .9f);
     }
 
@@ -162,6 +165,9 @@ public class JobTests
         Load(6);
         Run("62");
         var enemy = All("enemy")[0].transform;
+        enemy.GetComponent<Rigidbody>().velocity = Vector3.zero;
+        Run("60"); // one second of steering from rest, at the physics rate whatever the frame rate
+        Assert.InRange(enemy.GetComponent<Rigidbody>().velocity.magnitude, 1.85f, 1.97f);
         float before = (enemy.position - At("player").position).magnitude;
         Run("120");
         Assert.True((enemy.position - At("player").position).magnitude < before - 1.5f);
@@ -305,7 +311,7 @@ public class JobTests
     }
 
     [Fact]
-    public void FirstCharacter_AfterMaxDashDashes_NoDashForTheCooldown()
+    public void FirstCharacter_AfterMaxDashDashes_NoDashForTheCooldown_ANextDashWithinDashWaitTimeGoes()
     {
         Load(0);
         var character = At("character");
@@ -313,6 +319,10 @@ public class JobTests
         float x = character.position.x;
         Run("1 D Space", "15 D");
         Assert.InRange(character.position.x - x, 1f, 2f);
+        Run("60", "1 D Space", "39");
+        x = character.position.x;
+        Run("1 D Space", "15");
+        Assert.True(character.position.x - x > 3f);
     }
 
     [Fact]
