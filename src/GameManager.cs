@@ -108,10 +108,10 @@ public class GameManager : MonoBehaviour
             var range = Random.Range(_enemySpawnMinRange, _enemySpawnMaxRange);
             var playerPos = _playerController.transform.position;
             var rads = Random.Range(0f, 1f) * Mathf.PI * 2;
-            var degrees = new Vector3(Mathf.Cos(rads), 0, Mathf.Sin(rads));
-            var spawnPos = degrees * range + playerPos;
-            var enemyPrefab = Instantiate(_enemyPrefab, spawnPos, Quaternion.identity);
-            enemyPrefab.Init(new EnemyBehaviour.Dependency
+            var direction = new Vector3(Mathf.Cos(rads), 0, Mathf.Sin(rads));
+            var spawnPos = direction * range + playerPos;
+            var enemy = Instantiate(_enemyPrefab, spawnPos, Quaternion.identity);
+            enemy.Init(new EnemyBehaviour.Dependency
             {
                 PlayerController = _playerController
             });
@@ -131,7 +131,7 @@ public class GameManager : MonoBehaviour
     public void OnUpgradeCompleted()
     {
         PlayerController.OnUpgradeCompleted();
-        JoyFire.FindNewPlaceBitch();
+        JoyFire.FindNewPlace();
         _timeScaleTween?.Kill();
         DOVirtual.Float(Time.timeScale, 1f, 1f, val =>
         {

@@ -14,16 +14,16 @@ public class JoyFire : MonoBehaviour
     public float EnemyAvoidForce => _enemyAvoidForce;
     public float EnemyAvoidSpeed => _enemyAvoidSpeed;
 
-    internal void FindNewPlaceBitch()
+    internal void FindNewPlace()
     {
         _isUpgradeScreenActivated = false;
         var range = UnityEngine.Random.Range(_newSpawnMinRange, _newSpawnMaxRange);
         var rads = UnityEngine.Random.Range(0f, 1f) * Mathf.PI * 2;
-        var degrees = new Vector2(Mathf.Cos(rads), Mathf.Sin(rads));
-        var pos1 = transform.position;
-        var pos2 = pos1 + new Vector3(degrees.x, 0f, degrees.y) * range;
-        _strangeTrailBehaviour.CreatePoints(pos1, pos2);
-        transform.position = pos2;
+        var direction = new Vector2(Mathf.Cos(rads), Mathf.Sin(rads));
+        var currentPos = transform.position;
+        var newPos = currentPos + new Vector3(direction.x, 0f, direction.y) * range;
+        _strangeTrailBehaviour.CreatePoints(currentPos, newPos);
+        transform.position = newPos;
     }
 
     private void OnTriggerStay(Collider other)
