@@ -80,22 +80,22 @@ public class PlayerController : MonoBehaviour
 
     float _dashCooldownTimer;
 
-    int _shaderId;
+    int _playerPosShaderId;
 
     public (UpgradeMetaData, UpgradeMetaData) GetUpgradePair()
     {
-        int firstPressed = UnityEngine.Random.Range(0, _upgradeList.Count);
-        int secondPressed = firstPressed;
+        int firstIndex = UnityEngine.Random.Range(0, _upgradeList.Count);
+        int secondIndex = firstIndex;
 
-        while (secondPressed == firstPressed)
+        while (secondIndex == firstIndex)
         {
-            secondPressed = UnityEngine.Random.Range(0, _upgradeList.Count);
+            secondIndex = UnityEngine.Random.Range(0, _upgradeList.Count);
         }
 
-        return (_upgradeList[firstPressed], _upgradeList[secondPressed]);
+        return (_upgradeList[firstIndex], _upgradeList[secondIndex]);
     }
 
-    int _helahtShaderId;
+    int _healthShaderId;
 
     List<UpgradeMetaData> _upgradeList;
 
@@ -108,8 +108,8 @@ public class PlayerController : MonoBehaviour
     void Awake()
     {
         _smoothHealth = 1;
-        _shaderId = Shader.PropertyToID("_PlayerPos");
-        _helahtShaderId = Shader.PropertyToID("_Health");
+        _playerPosShaderId = Shader.PropertyToID("_PlayerPos");
+        _healthShaderId = Shader.PropertyToID("_Health");
         _isDead = false;
 
         CreateUpgradeList();
@@ -122,7 +122,7 @@ public class PlayerController : MonoBehaviour
         _upgradeList = new List<UpgradeMetaData>();
 
         UpgradeMetaData damage = new UpgradeMetaData(() => { this._damageValue += this._damageUpgradeValue; }, $"Damage +{_damageUpgradeValue}\nCurrent = {_damageValue}");
-        UpgradeMetaData fireRate = new UpgradeMetaData(() => { this._shootSpeed += this._fireRateUpgradeValue; UpdateShootCooldown(_shootSpeed); }, $"Fire Rate +{_fireRateUpgradeValue}\nCurrent = {_shootSpeed}");
+        UpgradeMetaData fireRate = new UpgradeMetaData(() => { this._shootSpeed += this._fireRateUpgradeValue; UpdateShootSpeed(_shootSpeed); }, $"Fire Rate +{_fireRateUpgradeValue}\nCurrent = {_shootSpeed}");
         UpgradeMetaData piercingVal = new UpgradeMetaData(() => { this._piercingValue += this._piercingUpgradeValue; }, $"Piercing +{_piercingUpgradeValue}\nCurrent = {_piercingValue}");
         UpgradeMetaData restoreHealth = new UpgradeMetaData(() => { this._killRestoresHealthValue += this._killRestoreHealthUpgradeValue; }, $"Vampirism +{_killRestoreHealthUpgradeValue}\nCurrent = {_killRestoresHealthValue}");
         UpgradeMetaData critChance = new UpgradeMetaData(() => { this._critChance += this._critChanceUpgradeValue; this._critChance = Mathf.Clamp(_critChance, 0, 100); }, $"Crit Chance +{_critChanceUpgradeValue}\nCurrent = {_critChance}");
@@ -142,7 +142,7 @@ public class PlayerController : MonoBehaviour
     {
         void Init()
         {
-            UpdateShootCooldown(_shootSpeed);
+            UpdateShootSpeed(_shootSpeed);
             _rigidBody = GetComponent<Rigidbody>();
             _inputFlags = new List<InputFlag>();
             _inputFlags.Add(_IfLeft);
@@ -162,9 +162,9 @@ public class PlayerController : MonoBehaviour
         maxRot = 0;
     }
 
-    private void UpdateShootCooldown(float newCooldown)
+    private void UpdateShootSpeed(float newShootSpeed)
     {
-        _shootSpeed = newCooldown;
+        _shootSpeed = newShootSpeed;
         _animator.SetFloat("shootMultiplier", _shootSpeed);
     }
 
@@ -180,7 +180,7 @@ public class PlayerController : MonoBehaviour
         { // Health bar update
             _smoothHealth = Mathf.Lerp(_smoothHealth, _currentHealth / _maxHealth, 5 * Time.deltaTime);
 
-            _healthBarMat.SetFloat(_helahtShaderId, _smoothHealth);
+            _healthBarMat.SetFloat(_healthShaderId, _smoothHealth);
         }
 
 
@@ -190,7 +190,7 @@ public class PlayerController : MonoBehaviour
 
         _takeDamageTimer += Time.deltaTime;
 
-        _strangeTrailMat.SetVector(_shaderId, _rigidBody.position);
+        _strangeTrailMat.SetVector(_playerPosShaderId, _rigidBody.position);
         _cameraController.SetLerpTarget(_rigidBody.position);
 
         UpdateInputFlags();
@@ -228,9 +228,9 @@ public class PlayerController : MonoBehaviour
                         _dashCooldownTimer = 0;
                         _isDashing = true;
 
-                        Vector3 dashYCheck = _rigidBody.position + directionVec3 * _dashRange;
+                        Vector3 dashTarget = _rigidBody.position + directionVec3 * _dashRange;
 
-                        _rigidBody.DOMove(dashYCheck, _dashDuration).OnKill(() => _isDashing = false); ;
+                        _rigidBody.DOMove(dashTarget, _dashDuration).OnKill(() => _isDashing = false);
 
                     }
                     else
@@ -364,9 +364,7 @@ public class PlayerController : MonoBehaviour
 
         void Shoot(Quaternion rot)
         {
-            Quaternion shootDirection = rot;
-
-            var bullet = Instantiate(_bulletPrefab, _bulletSpawnTransform.position, shootDirection);
+            var bullet = Instantiate(_bulletPrefab, _bulletSpawnTransform.position, rot);
             Instantiate(shootParticle, _bulletSpawnTransform.position, _bulletSpawnTransform.rotation);
 
             var dependency = new BulletBehaviour.Dependency();
