@@ -45,12 +45,12 @@ public class BulletBehaviour : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        var collider = other.GetComponent<EnemyColliderProxy>();
-        if (collider != null)
+        var enemyColliderProxy = other.GetComponent<EnemyColliderProxy>();
+        if (enemyColliderProxy != null)
         {
             Instantiate(hitEffect, transform.position, transform.rotation);
             float critmultiplier = Mathf.Clamp01(_dep.CritChance/100) > Random.Range(0f, 1f) ? 2 : 1;
-            collider.Enemy.TakeDamage(this, _dep.Parent, _dep.Damage * critmultiplier);
+            enemyColliderProxy.Enemy.TakeDamage(this, _dep.Parent, _dep.Damage * critmultiplier);
             if (_dep.PiercingVal == 0)
             {
                 _bulletSpeedTween?.Kill(false);

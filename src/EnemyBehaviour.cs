@@ -65,37 +65,37 @@ public class EnemyBehaviour : MonoBehaviour
 
             if (currentVelocity.sqrMagnitude > .1f)
             {
-                var rotation1 = Quaternion.LookRotation(currentVelocity, Vector3.up);
-                var rotation2 = _rigidbody.rotation;
-                rotation2 = Quaternion.Lerp(rotation2, rotation1, 5f * Time.fixedDeltaTime);
-                _rigidbody.MoveRotation(rotation2);
+                var rotateTo = Quaternion.LookRotation(currentVelocity, Vector3.up);
+                var currentRotation = _rigidbody.rotation;
+                currentRotation = Quaternion.Lerp(currentRotation, rotateTo, 5f * Time.fixedDeltaTime);
+                _rigidbody.MoveRotation(currentRotation);
             }
         }
         
         void Avoid()
         {
             var joyFire = GameManager.Instance.JoyFire;
-            var avoidRange = joyFire.EnemyAvoidRange * joyFire.EnemyAvoidRange;
-            var distance = Vector3.SqrMagnitude(joyFire.transform.position - _rigidbody.position);
+            var sqrAvoidRange = joyFire.EnemyAvoidRange * joyFire.EnemyAvoidRange;
+            var sqrDistance = Vector3.SqrMagnitude(joyFire.transform.position - _rigidbody.position);
 
-            if (distance < avoidRange)
+            if (sqrDistance < sqrAvoidRange)
             {
                 var avoidCenter = joyFire.transform.position;
                 var towards = _rigidbody.position - avoidCenter;
                 var desiredVelocity = towards.normalized;
                 var currentVelocity = _rigidbody.velocity;
 
-                var avoidForce = desiredVelocity * joyFire.EnemyAvoidSpeed * (1 - distance / avoidRange) - currentVelocity;
+                var avoidForce = desiredVelocity * joyFire.EnemyAvoidSpeed * (1 - sqrDistance / sqrAvoidRange) - currentVelocity;
                 avoidForce = Mathf.Min(avoidForce.magnitude, joyFire.EnemyAvoidForce) * avoidForce.normalized;
 
                 _rigidbody.AddForce(avoidForce);
                 
                 if (currentVelocity.sqrMagnitude > .1f)
                 {
-                    var rotation1 = Quaternion.LookRotation(currentVelocity, Vector3.up);
-                    var rotation2 = _rigidbody.rotation;
-                    rotation2 = Quaternion.Lerp(rotation2, rotation1, 5f * Time.fixedDeltaTime);
-                    _rigidbody.MoveRotation(rotation2);
+                    var rotateTo = Quaternion.LookRotation(currentVelocity, Vector3.up);
+                    var currentRotation = _rigidbody.rotation;
+                    currentRotation = Quaternion.Lerp(currentRotation, rotateTo, 5f * Time.fixedDeltaTime);
+                    _rigidbody.MoveRotation(currentRotation);
                 }
             }
         }
