@@ -22,12 +22,12 @@ public class StrangeTrailBehaviour : MonoBehaviour
         _lineRenderer.SetPosition(0, start);
         _lineRenderer.SetPosition(pointCount - 1, end);
 
-        float TwoPi = 100;
-        float fffacktor = 1;
+        float noiseScale = 100;
+        float offsetFactor = 1;
 
         for (int i = 1; i < pointCount - 1; i++)
         {
-            float perlinValue = Mathf.PerlinNoise1D(i / maxDis * TwoPi + offset);
+            float perlinValue = Mathf.PerlinNoise1D(i / maxDis * noiseScale + offset);
             perlinValue = Mathf.Lerp(-1, 1, perlinValue);
 
             Vector3 newPos = _lineRenderer.GetPosition(i - 1);
@@ -43,15 +43,15 @@ public class StrangeTrailBehaviour : MonoBehaviour
                 endPointDir.Normalize();
                 Vector3 FacingEndPoint = new Vector3(-endPointDir.z, 0, endPointDir.x);
 
-                float DistLerper = (float)i / maxDis;
+                float DistLerper = i / maxDis;
                 DistLerper = Mathf.Pow(DistLerper, 2);
 
                 newPos += Vector3.Lerp(lastOffsetDir, endPointDir, DistLerper);
                 Vector3 newFacingLerpBetweenComplexAndSimpleDirectionMulitply = Vector3.Lerp(lastOffSetFacing, FacingEndPoint, DistLerper);
 
-                float valueLerpfff = Mathf.Lerp(perlinValue, 0, DistLerper);
+                float fadedPerlinValue = Mathf.Lerp(perlinValue, 0, DistLerper);
 
-                newPos += newFacingLerpBetweenComplexAndSimpleDirectionMulitply * valueLerpfff * 2;
+                newPos += newFacingLerpBetweenComplexAndSimpleDirectionMulitply * fadedPerlinValue * 2;
             }
             else
             {
@@ -62,7 +62,7 @@ public class StrangeTrailBehaviour : MonoBehaviour
                 dir.Normalize();
                 Vector3 Facing = new Vector3(-dir.z, 0, dir.x);
 
-                newPos += Facing * fffacktor * perlinValue;
+                newPos += Facing * offsetFactor * perlinValue;
             }
 
             _lineRenderer.SetPosition(i, newPos);

@@ -16,13 +16,13 @@ public class sinusMove : MonoBehaviour
 
         if (randomizer)
         {
-            Vector3 nev = transform.eulerAngles;
+            Vector3 eulerAngles = transform.eulerAngles;
 
-            nev.y = Random.Range(0, 360);
-            nev.x = Random.Range(-10, 10);
-            nev.z = Random.Range(-10, 10);
+            eulerAngles.y = Random.Range(0, 360);
+            eulerAngles.x = Random.Range(-10, 10);
+            eulerAngles.z = Random.Range(-10, 10);
 
-            transform.eulerAngles = nev;
+            transform.eulerAngles = eulerAngles;
         }
     }
 
