@@ -1,5 +1,5 @@
-// The host's (Unity's) part: the scene list of ../shared/JOBS.md built in code, since engine scenes are not written,
-// with the serialized settings that the scenes would hold. Art (models, particles, shaders) is a blank placeholder.
+// The host's (Unity's) part: the game's scene list (0 to 5 the menu pages, 6 the game) built in code, since engine
+// scenes are not written, with the serialized settings that they would hold. Art (models, particles, shaders) is a blank placeholder.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine, UnityEngine.SceneManagement, TMPro): not Unity. It holds the members
 // that src/ calls and that the host's part in example/ needs, and runs Unity's frame loop, a plain physics step and
-// Instantiate as ../shared/STANDIN.md describes. Engine is the host's handle on it.
+// Instantiate in Unity's order. Engine is the host's handle on it.
 using System;
 using System.Collections;
 using System.Collections.Generic;

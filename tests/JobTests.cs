@@ -1,4 +1,4 @@
-// One short test for each job of ../shared/JOBS.md (J1 to J15), through the example's scenes and typed commands,
+// One short test for each job of the game, through the example's scenes and typed commands,
 // then the rules that the jobs rest on. The engine's state is static: the tests run one at a time.
 using System;
 using System.Collections;
@@ -50,7 +50,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_MenuPages_StartGoesOn_Mouse1GoesBackButNotFromPageOne_QuitQuits()
+    public void MenuPages_StartGoesOn_Mouse1GoesBackButNotFromPageOne_QuitQuits()
     {
         Load(0);
         Run("click start");
@@ -64,7 +64,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_FirstCharacter_WalksTurnsAndDashes_CameraFollows_AnimatorFlags()
+    public void FirstCharacter_WalksTurnsAndDashes_CameraFollows_AnimatorFlags()
     {
         Load(0);
         var character = At("character");
@@ -86,13 +86,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_PlayerWalk_AtSpeed_DiagonalsNormalised_BodyTurns()
+    public void PlayerWalk_AtSpeed_DiagonalsNormalised_BodyTurns()
     {
         Load(6);
         var player = At("player");
         Run("30 D");
         Assert.InRange(player.position.x, 3.5f, 4.5f);
         Assert.True(Flag("run"));
+        Run("1 W D"); // W counts from the next physics step on
         var before = player.position;
         Run("30 W D");
         var moved = player.position - before;
@@ -104,7 +105,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_Dash_JumpsTheDashRange_NotAgainWithinTheCooldown()
+    public void Dash_JumpsTheDashRange_NotAgainWithinTheCooldown()
     {
         Load(6);
         var player = At("player");
@@ -115,7 +116,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_AimAndShoot_BulletsFlyToTheMousePoint_OnceACycle_LightFades()
+    public void AimAndShoot_BulletsFlyToTheMousePoint_OnceACycle_LightFades()
     {
         Load(6);
         Run("1");
@@ -132,7 +133,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_HitAndKill_TheEnemyDies_TheCountFalls_VampirismRestoresHealth()
+    public void HitAndKill_TheEnemyDies_TheCountFalls_VampirismRestoresHealth()
     {
         Load(6);
         UntilHit();
@@ -149,7 +150,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Spawner_EnemiesAppearTenToFifteenAway_UpToTheCap()
+    public void Spawner_EnemiesAppearTenToFifteenAway_UpToTheCap()
     {
         Load(6);
         Run("62");
@@ -160,7 +161,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_EnemySteering_TowardThePlayer_FacingTheirVelocity()
+    public void EnemySteering_TowardThePlayer_FacingTheirVelocity()
     {
         Load(6);
         Run("62");
@@ -175,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_ContactDamage_HealthBar_Death_InputIgnored_EnemiesFleeAndStopSpawning_SceneReloads()
+    public void ContactDamage_HealthBar_Death_InputIgnored_EnemiesFleeAndStopSpawning_SceneReloads()
     {
         Load(6);
         var player = Get<PlayerController>("player");
@@ -199,7 +200,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_Camera_TheRigEasesTowardThePlayer()
+    public void Camera_TheRigEasesTowardThePlayer()
     {
         Load(6);
         Run("30 D");
@@ -210,7 +211,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_UpgradeAtJoyFire_PanelTimeScaleUpgradeNewPlaceNewTrail()
+    public void UpgradeAtJoyFire_PanelTimeScaleUpgradeNewPlaceNewTrail()
     {
         Load(6);
         Run("200 W", "2 E", "10");
@@ -239,7 +240,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_JoyFirePopup_ShownWhileThePlayerIsInRange()
+    public void JoyFirePopup_ShownWhileThePlayerIsInRange()
     {
         Load(6);
         Run("1");
@@ -249,7 +250,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_GameKeys_RReloadsTheGame_EscapeGoesToTheMenu()
+    public void GameKeys_RReloadsTheGame_EscapeGoesToTheMenu()
     {
         Load(6);
         var player = GameObject.Find("player");
@@ -261,7 +262,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_StrangeTrail_OnePointAUnit_EndsExactlyAtBothPointsAtHeightOne_WigglesBetween()
+    public void StrangeTrail_OnePointAUnit_EndsExactlyAtBothPointsAtHeightOne_WigglesBetween()
     {
         Load(6);
         Run("1");
@@ -277,7 +278,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_Decorations_DitherFollowsTheCamera_PlatformSwings_SwordBobsAlongItsForward()
+    public void Decorations_DitherFollowsTheCamera_PlatformSwings_SwordBobsAlongItsForward()
     {
         Load(6);
         Run("1");
